@@ -1,0 +1,4 @@
+public class ModalPopupBase : WidgetBase
+{
+	public override bool IsModal { get { return true; } }
+}
