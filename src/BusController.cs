@@ -151,7 +151,7 @@ public class BusController : MonoBehaviour
                 else
                 {
                     a.Play("Door_Open");
-                    _doorLockUntilTime = Time.time + a["Door_Close"].length;
+                    _doorLockUntilTime = Time.time + a["Door_Open"].length;
                 }
 
                 _doorOpen = !_doorOpen;

@@ -410,7 +410,7 @@ public class UIController : MonoSingleton<UIController>
     /// <param name='fadeIn'>
     /// Fade in.
     /// </param>
-    public IEnumerator FadeBlack(bool fadeIn, float time, System.Action onComplete)
+    public IEnumerator FadeBlack(bool fadeIn, float time, System.Action onComplete = null)
     {
         _faderRenderer.gameObject.SetActive(true);
 
