@@ -13,10 +13,10 @@ public sealed class Play : IDisposable
 	readonly TextWriter _console = Console.Out;
 	readonly StringWriter _output = new StringWriter();
 
-	public Play(float step = 0.05f)
+	public Play()
 	{
 		Console.SetOut(_output);
-		Host = new GameHost(step);
+		Host = new GameHost();
 	}
 
 	public GameHost Host { get; private set; }
