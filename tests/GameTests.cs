@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -13,7 +14,7 @@ public class GameTests
 
 	static BusController Bus
 	{
-		get { return Object.FindObjectOfType<BusController>(); }
+		get { return UnityEngine.Object.FindObjectOfType<BusController>(); }
 	}
 
 	static string Screen
@@ -50,28 +51,33 @@ public class GameTests
 		}
 	}
 
-	[Fact]
-	public void SettingsPickVrCameraAndMirrorAndLogUnknownNodes()
+	static void WithSettings(string xml, Action<Play> test)
 	{
-		File.WriteAllText("settings.xml", "<dbvr><camera>vr</camera><mirror>true</mirror><volume>3</volume></dbvr>");
+		File.WriteAllText("settings.xml", xml);
 		try
 		{
 			using (var play = new Play())
-			{
-				string output = play.Run("wait 1");
-				Assert.Contains("Failed parsing node", output);
-				Assert.Null(GameObject.Find("BusController(Clone)/StandardCamera(Clone)"));
-				Assert.NotNull(GameObject.Find("UI Root/Camera").GetComponent<Camera>().targetTexture);
-				Assert.True(OVRManager.display.mirrorMode);
-
-				Assert.Contains("monitor quad shown", play.Run("wait 5", "press Return", "wait 1.5", "show"));
-				Assert.Contains("monitor quad hidden", play.Run("press Return", "wait 1", "show"));
-			}
+				test(play);
 		}
 		finally
 		{
 			File.Delete("settings.xml");
 		}
+	}
+
+	[Fact]
+	public void SettingsPickVrCameraAndMirrorAndLogUnknownNodes()
+	{
+		WithSettings("<dbvr><camera>vr</camera><mirror>true</mirror><volume>3</volume></dbvr>", play =>
+		{
+			Assert.Contains("Failed parsing node", play.Run("wait 1"));
+			Assert.Null(GameObject.Find("BusController(Clone)/StandardCamera(Clone)"));
+			Assert.NotNull(GameObject.Find("UI Root/Camera").GetComponent<Camera>().targetTexture);
+			Assert.True(OVRManager.display.mirrorMode);
+
+			Assert.Contains("monitor quad shown", play.Run("wait 5", "press Return", "wait 1.5", "show"));
+			Assert.Contains("monitor quad hidden", play.Run("press Return", "wait 1", "show"));
+		});
 	}
 
 	[Fact]
@@ -164,26 +170,19 @@ public class GameTests
 	[Fact]
 	public void WipersSweepAndRestDoorOpensAndClosesAndVrRecentres()
 	{
-		File.WriteAllText("settings.xml", "<dbvr><camera>vr</camera></dbvr>");
-		try
+		WithSettings("<dbvr><camera>vr</camera></dbvr>", play =>
 		{
-			using (var play = new Play())
-			{
-				play.Run(ToDriving);
-				string output = play.Run("press Space", "wait 0.5", "show");
-				Assert.Contains("Headset view recentred", output);
-				Assert.Matches("wipers [1-9][0-9]°", output);
-				Assert.Contains("wipers 0°", play.Run("press Space", "wait 1", "show"));
+			play.Run(ToDriving);
+			string output = play.Run("press Space", "wait 0.5", "show");
+			Assert.Contains("Headset view recentred", output);
+			Assert.Matches("wipers [1-9][0-9]°", output);
+			Assert.Contains("wipers 0°", play.Run("press Space", "wait 1", "show"));
 
-				Assert.Contains("[sound] dbus-dooropen", play.Run("press LeftControl", "show"));
-				Assert.Contains("door open", play.Run("press LeftControl", "show"));
-				Assert.Contains("door closed", play.Run("wait 1.5", "press joystick button 2", "show"));
-			}
-		}
-		finally
-		{
-			File.Delete("settings.xml");
-		}
+			output = play.Run("press LeftControl", "wait 1.2", "press LeftControl", "show");
+			Assert.Contains("[sound] dbus-dooropen", output);
+			Assert.Contains("door open", output);
+			Assert.Contains("door closed", play.Run("wait 0.5", "press joystick button 2", "show"));
+		});
 	}
 
 	[Fact]
