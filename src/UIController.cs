@@ -219,8 +219,8 @@ public class UIController : MonoSingleton<UIController>
             }
 
             // Instantiate a new screen. 
-            InstantiateUiPrefabs(new[] { widgetPrefab }, ref _widgets); // The method automatically parents it to mainPanel.
-            return _widgets[_widgets.Count - 1] as T; // The last one is the widget we just created.
+            InstantiateUiPrefabs(new[] { widgetPrefab }, ref _screens); // The method automatically parents it to mainPanel.
+            return _screens[_screens.Count - 1] as T; // The last one is the screen we just created.
         }
 
         return screen as T;
