@@ -149,10 +149,6 @@ namespace UnityEngine
             _components.Add(new Transform { _gameObject = this });
         }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public string tag { get; set; }
         public Transform transform { get { return (Transform)_components[0]; } }
         public bool activeSelf { get { return _activeSelf; } }
@@ -314,7 +310,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject.transform; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
         public Animation animation { get { return _gameObject.animation; } }
         public Camera camera { get { return _gameObject.camera; } }
         public Collider collider { get { return _gameObject.collider; } }
