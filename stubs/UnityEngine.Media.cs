@@ -253,7 +253,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        static readonly List<AudioSource> _started = new List<AudioSource>();
+        static readonly List<AudioSource> _startedThisFrame = new List<AudioSource>();
         [NonSerialized]
         bool _playing;
         [NonSerialized]
@@ -275,7 +275,7 @@ namespace UnityEngine
         {
             _playing = true;
             _startTime = Time.time;
-            _started.Add(this);
+            _startedThisFrame.Add(this);
         }
 
         /// <summary>
@@ -283,9 +283,9 @@ namespace UnityEngine
         /// </summary>
         internal static void ReportStarted()
         {
-            foreach (AudioSource source in _started.Where(s => s != null && s.isPlaying))
+            foreach (AudioSource source in _startedThisFrame.Where(s => s != null && s.isPlaying))
                 Console.WriteLine("[sound] " + source.clip.name + (source.loop ? " (loop)" : ""));
-            _started.Clear();
+            _startedThisFrame.Clear();
         }
 
         public void Stop() { _playing = false; }

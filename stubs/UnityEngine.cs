@@ -100,7 +100,7 @@ namespace UnityEngine
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false) || type.Assembly == typeof(Object).Assembly;
-                    if (!serialized || field.IsNotSerialized || field.IsInitOnly || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || typeof(Delegate).IsAssignableFrom(field.FieldType))
                         continue;
 
                     field.SetValue(to, Remap(field.GetValue(from), map));

@@ -8,11 +8,6 @@ public class RulesTests
 {
 	const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, Private).SetValue(target, value);
-	}
-
 	// The wheel's turn about x, in degrees, compared modulo a full turn.
 	static void AssertTurn(float expected, Transform wheel)
 	{
@@ -110,7 +105,7 @@ public class RulesTests
 		var go = new GameObject("JankyAudio");
 		go.SetActive(false);
 		var audio = go.AddComponent<JankyAudio>();
-		Set(audio, "_audioClips", new List<AudioClip> { AudioClip.Create("dbus-gas", 44100, 1, 44100, false) });
+		GameHost.Set(audio, "_audioClips", new List<AudioClip> { AudioClip.Create("dbus-gas", 44100, 1, 44100, false) });
 		go.SetActive(true);
 		Engine.Frame(0.1f);
 
@@ -145,19 +140,19 @@ public class RulesTests
 		var go = new GameObject("Road");
 		go.SetActive(false);
 		var road = go.AddComponent<RoadSegmentController>();
-		Set(road, "_segmentPrefabs", prefabs);
+		GameHost.Set(road, "_segmentPrefabs", prefabs);
 		go.SetActive(true);
 		road.BusControl = bus;
 		var segments = (List<Transform>)typeof(RoadSegmentController).GetField("_segmentTransforms", Private).GetValue(road);
 
-		Set(bus, "_currentVelocityMph", 45f);
+		GameHost.Set(bus, "_currentVelocityMph", 45f);
 		Engine.Frame(1f);
 		Assert.Equal(11, segments.Count);
 		for (int i = 0; i < segments.Count; ++i)
 			Assert.Equal((i - 5) * 50f - 20.1168f + (i == 0 ? 550f : 0f), segments[i].position.z, 0.001);
 
 		bus.IsTowing = true;
-		Set(bus, "_currentVelocityMph", -30f);
+		GameHost.Set(bus, "_currentVelocityMph", -30f);
 		Engine.Frame(1f);
 		for (int i = 0; i < segments.Count; ++i)
 			Assert.Equal((i - 5) * 50f - 20.1168f + 13.4112f, segments[i].position.z, 0.001);

@@ -36,12 +36,6 @@ public class UiFrameworkTests
 		public void BackButtonPressed() { Log += "Popup back;"; }
 	}
 
-	static void Set(object target, string name, object value)
-	{
-		Type type = target is ScreenBase ? typeof(ScreenBase) : target.GetType();
-		type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-	}
-
 	static GameObject Child(string name, GameObject parent)
 	{
 		var go = new GameObject(name);
@@ -69,18 +63,18 @@ public class UiFrameworkTests
 		Fader.gameObject.SetActive(false);
 		GameObject a = Prefab<ScreenA>(), b = Prefab<ScreenB>(), load = Prefab<LoadScreen>();
 		Child("Button", a).AddComponent<UIButton>().gameObject.AddComponent<UIScrollView>();
-		Set(b.GetComponent<ScreenB>(), "_respondsToBackButton", true);
+		GameHost.Set(b.GetComponent<ScreenB>(), "_respondsToBackButton", true);
 		load.AddComponent<UIPanel>();
 
 		var ui = new GameObject("UI");
 		ui.SetActive(false);
 		UIController c = ui.AddComponent<UIController>();
-		Set(c, "ScreenPrefabs", new[] { a, b });
-		Set(c, "HudPrefabs", new[] { Prefab<HudA>(), Prefab<HudB>() });
-		Set(c, "SharedWidgetPrefabs", new[] { Prefab<Popup>(), Prefab<SharedScreen>() });
-		Set(c, "LoadScreenPrefab", load);
-		Set(c, "_faderRenderer", Fader);
-		Set(c, "_mainPanel", Child("Panel", root).AddComponent<UIPanel>());
+		GameHost.Set(c, "ScreenPrefabs", new[] { a, b });
+		GameHost.Set(c, "HudPrefabs", new[] { Prefab<HudA>(), Prefab<HudB>() });
+		GameHost.Set(c, "SharedWidgetPrefabs", new[] { Prefab<Popup>(), Prefab<SharedScreen>() });
+		GameHost.Set(c, "LoadScreenPrefab", load);
+		GameHost.Set(c, "_faderRenderer", Fader);
+		GameHost.Set(c, "_mainPanel", Child("Panel", root).AddComponent<UIPanel>());
 		ui.SetActive(true);
 		Engine.Frame(0.05f);
 		return c;
