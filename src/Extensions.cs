@@ -35,6 +35,7 @@ public static class Extensions
         // However, UIPanel doesn't currently have the means to do this kind of check at the moment.
         if( time < 0.016f )
         {
+            panel.alpha = targetAlpha;
             yield break;
         }
 

@@ -66,8 +66,7 @@ public class TowingState : IState
 					_towingLightsGameObject = Object.Instantiate(resource) as GameObject;
 					_towingLightsGameObject.transform.parent = _busController.transform;
 					
-					// gross
-					_towingLightsGameObject.transform.position = resource.transform.position;
+					_towingLightsGameObject.transform.localPosition = resource.transform.position;
 				}
 
 				break;

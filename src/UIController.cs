@@ -158,18 +158,18 @@ public class UIController : MonoSingleton<UIController>
     /// </summary>
     public void PokeScreenIntoStack<T>(ScreenContext context = null) where T : ScreenBase
     {
-        if (_screenStack.Count > 0)
-        {
-            KeyValuePair<ScreenBase, ScreenContext> currentScreen = _screenStack.Peek();
-            currentScreen.Key.ExitScreen();
-            currentScreen.Key.gameObject.SetActive(false);
-        }
-
         ScreenBase screenRequested = _screens.FirstOrDefault(s => s is T);
         if (screenRequested == null)
         {
             Debug.Log("Critical error: cannot find instantiated screen of type: " + typeof(T));
             return;
+        }
+
+        if (_screenStack.Count > 0)
+        {
+            KeyValuePair<ScreenBase, ScreenContext> currentScreen = _screenStack.Peek();
+            currentScreen.Key.ExitScreen();
+            currentScreen.Key.gameObject.SetActive(false);
         }
 
         _screenStack.Push(new KeyValuePair<ScreenBase, ScreenContext>(screenRequested, context));
@@ -191,11 +191,11 @@ public class UIController : MonoSingleton<UIController>
             Debug.Log("Can't go back a screen, there are no screens in the stack.");
             return;
         }
-        _isScreenTransitioning = true;
 
         // With one screen left, the app quits instead of popping, so GoBack never empties the
         // stack.
         if ( _screenStack.Count > 1 ) {
+            _isScreenTransitioning = true;
             StartCoroutine(GoBackInternal());
         } else {
             Application.Quit();
@@ -456,8 +456,7 @@ public class UIController : MonoSingleton<UIController>
             LoadScreenVisible = true;
         }
 
-        // For times under 0.016 s, Fade returns at once without touching alpha, so the panel keeps
-        // the start alpha set above.
+        // For times under 0.016 s, Fade sets the end alpha at once.
         yield return StartCoroutine(loadScreenPanel.Fade(fadeIn ? 1f : 0f, time));
 
         if (!fadeIn)
@@ -476,6 +475,15 @@ public class UIController : MonoSingleton<UIController>
     /// </summary>
     IEnumerator GoToScreenInternal<T>(ScreenContext context = null) where T : ScreenBase
     {
+        ScreenBase screenRequested = _screens.FirstOrDefault(s => s is T);
+        if (screenRequested == null)
+        {
+            Debug.LogError("Critical error: cannot find instantiated screen of type: " + typeof(T));
+            // Clears the guard so later transitions are not blocked.
+            _isScreenTransitioning = false;
+            yield break;
+        }
+
         // The black fade runs only while the load screen is hidden. During loading, the swap
         // happens behind it.
         if (!LoadScreenVisible)
@@ -488,15 +496,6 @@ public class UIController : MonoSingleton<UIController>
             KeyValuePair<ScreenBase, ScreenContext> currentScreen = _screenStack.Peek();
             currentScreen.Key.ExitScreen();
             currentScreen.Key.gameObject.SetActive(false);
-        }
-
-        ScreenBase screenRequested = _screens.FirstOrDefault(s => s is T);
-        if (screenRequested == null)
-        {
-            Debug.LogError("Critical error: cannot find instantiated screen of type: " + typeof(T));
-            // Clears the guard so later transitions are not blocked.
-            _isScreenTransitioning = false;
-            yield break;
         }
 
         _screenStack.Push(new KeyValuePair<ScreenBase, ScreenContext>(screenRequested, context));

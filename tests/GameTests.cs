@@ -212,7 +212,8 @@ public class GameTests
 			Assert.Contains("[sound] dbus-die", play.Run("wait 17"));
 			Assert.Contains("[sound] db_tow_sequence", play.Run("wait 20"));
 			Assert.NotNull(GameObject.Find("Bus_Tow01(Clone)"));
-			Assert.NotNull(play.Run("wait 18") != null ? GameObject.Find("BusController(Clone)/Towing_Lights(Clone)") : null);
+			play.Run("wait 18");
+			Assert.Equal(Bus.transform.position.x, GameObject.Find("BusController(Clone)/Towing_Lights(Clone)").transform.position.x);
 
 			Assert.Contains("[sound] dbus-engine (loop)", play.Run("wait 12"));
 			Assert.Equal("TowScreen", Screen);

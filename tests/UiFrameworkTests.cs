@@ -134,6 +134,7 @@ public class UiFrameworkTests
 		Assert.Equal("ScreenA in a;ScreenA out;ScreenB in ;", Log);
 
 		Assert.Contains("cannot find instantiated", Output(() => { c.GoToScreen<TowScreen>(); Run(0.5f); }));
+		Assert.True(b.gameObject.activeSelf && !Fader.gameObject.activeSelf);
 		c.GoToScreen<ScreenA>();
 		Run(0.5f);
 		Assert.Same(a, c.CurrentScreen);
@@ -148,6 +149,7 @@ public class UiFrameworkTests
 		Assert.Contains("no screens", Output(c.GoBack));
 		c.PokeScreenIntoStack<ScreenA>(Ctx("a"));
 		c.PokeScreenIntoStack<ScreenB>(Ctx("b"));
+		Output(() => c.PokeScreenIntoStack<TowScreen>());
 		Assert.False(a.gameObject.activeSelf);
 		Assert.Equal("ScreenA in a;ScreenA out;ScreenB in b;", Log);
 
@@ -284,7 +286,7 @@ public class UiFrameworkTests
 		Run(0.3f);
 		c.StartCoroutine(panel.Fade(0f, 0.01f));
 		Engine.Frame(0.1f);
-		Assert.Equal(1f, panel.alpha);
+		Assert.Equal(0f, panel.alpha);
 		Assert.Equal(4, calls);
 
 		panel.alpha = 0.4f;
