@@ -335,10 +335,10 @@ public class UIController : MonoSingleton<UIController>
         {
             // NGUI buttons are switched through isEnabled so their visuals follow. Other colliders
             // just stop or resume receiving input.
-            UIButton ngDButton = buttonGO.GetComponent<UIButton>();
-            if (ngDButton != null)
+            UIButton button = buttonGO.GetComponent<UIButton>();
+            if (button != null)
             {
-                ngDButton.isEnabled = groupEnabled;
+                button.isEnabled = groupEnabled;
             }
             else
             {
