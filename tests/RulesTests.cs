@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class RulesTests
 {
-	const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-
 	// The wheel's turn about x, in degrees, compared modulo a full turn.
 	static void AssertTurn(float expected, Transform wheel)
 	{
@@ -143,7 +140,7 @@ public class RulesTests
 		GameHost.Set(road, "_segmentPrefabs", prefabs);
 		go.SetActive(true);
 		road.BusControl = bus;
-		var segments = (List<Transform>)typeof(RoadSegmentController).GetField("_segmentTransforms", Private).GetValue(road);
+		var segments = (List<Transform>)GameHost.Field(road, "_segmentTransforms");
 
 		GameHost.Set(bus, "_currentVelocityMph", 45f);
 		Engine.Frame(1f);
